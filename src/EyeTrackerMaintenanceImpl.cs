@@ -1,0 +1,6 @@
+using System.Diagnostics.CodeAnalysis;
+using Tobii.Research.TobiiProInterop;
+
+namespace Tobii.Research
+{
+}
