@@ -74,36 +74,6 @@ namespace Tobii.Research.TobiiProInterop
 
     #endregion Status structs
 
-    #region DisplayArea structs
-
-    /// <summary>
-    /// Sequential layout of eleven floats gives a 44-byte block whose field order is the wire
-    /// contract. Reordering, inserting or retyping a field shifts every later value the native side
-    /// reads or writes.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
-    internal struct InteropDisplayArea
-    {
-        #region Interop fields
-
-        internal float BottomRightX;
-        internal float BottomRightY;
-        internal float BottomRightZ;
-        internal float BottomLeftX;
-        internal float BottomLeftY;
-        internal float BottomLeftZ;
-        internal float TopLeftX;
-        internal float TopLeftY;
-        internal float TopLeftZ;
-        internal float Height;
-        internal float Width;
-
-        #endregion Interop fields
-
-    }
-
-    #endregion DisplayArea structs
-
     #region Firmware structs
 
     /// <summary>
@@ -200,7 +170,7 @@ namespace Tobii.Research.TobiiProInterop
         [FieldOffset(8)] internal InteropNotificationType NotificationType;
         /// <summary>
         /// Shares offset 12 with DisplayArea, so writing one overwrites the start of the other.
-        /// GazeOutputFrequency occupies the same four bytes as DisplayArea.BottomRightX.
+        /// GazeOutputFrequency occupies the same four bytes as DisplayArea.BottomLeftX.
         /// </summary>
         [FieldOffset(12)] internal float GazeOutputFrequency;
         /// <summary>
@@ -296,16 +266,10 @@ namespace Tobii.Research.TobiiProInterop
     internal delegate void TobiiProGazeDataCallback([In] IntPtr coreGazeDataRaw, IntPtr userData);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate void TobiiProUserPositionGuideCallback([In] IntPtr upgDataRaw, IntPtr userData);
-
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void TobiiProEventErrorCallback([In] IntPtr stream_error, IntPtr userData);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void TobiiProExternalSignalReceivedCallback([In] IntPtr externalSignalDataRaw, IntPtr userData);
-
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate void TobiiProTimeSyncDataCallback([In] IntPtr timeSyncDataRaw, IntPtr userData);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void TobiiProEyeImageCallback([In] IntPtr eyeImageDataRaw, IntPtr userData);
@@ -313,15 +277,6 @@ namespace Tobii.Research.TobiiProInterop
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void TobiiProEyeImageRawCallback([In] IntPtr eyeImageRawDataRaw, IntPtr userData);
 
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate void TobiiProHMDGazeDataCallback([In] IntPtr hmdGazeDataRaw, IntPtr userData);
-
-    /// <summary>
-    /// The raw pointer is only known to be valid during the callback. Copy the data out before
-    /// returning rather than keeping the IntPtr.
-    /// </summary>
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate void TobiiProNotificationCallback([In] IntPtr notificationRaw, IntPtr userData);
 
     #endregion Interop delegates
 
