@@ -490,8 +490,10 @@ static void pump_tracker(tracker_t *t, int64_t now)
     gaze_data_t gaze;
     user_position_guide_t guide;
     hmd_gaze_data_t hmd_gaze;
-    make_gaze(t, now, &gaze, &guide);
-    make_hmd_gaze(t, now, &hmd_gaze);
+    if (fast) {
+        make_gaze(t, now, &gaze, &guide);
+        make_hmd_gaze(t, now, &hmd_gaze);
+    }
     pthread_mutex_unlock(&lock);
     if (fast) {
         emit(t, GAZE, &gaze);

@@ -172,9 +172,9 @@ namespace EyeTrackerClient.Tests
                 var values = new BlockingCollection<ExternalSignalValueEventArgs>();
                 EventHandler<ExternalSignalValueEventArgs> handler = (sender, e) => values.Add(e);
                 tracker.ExternalSignalReceived += handler;
+                var initial = values.Next();
                 try
                 {
-                    var initial = values.Next();
                     Assert.Equal(ExternalSignalChangeType.InitialValue, initial.ChangeType);
                     StandIn.SetExternalSignal(StandIn.ScreenAddress, (uint)initial.Value + 7);
                     var changed = values.Next();
@@ -183,6 +183,7 @@ namespace EyeTrackerClient.Tests
                 }
                 finally
                 {
+                    StandIn.SetExternalSignal(StandIn.ScreenAddress, (uint)initial.Value);
                     tracker.ExternalSignalReceived -= handler;
                 }
             }
