@@ -466,7 +466,7 @@ static int has_data_subscribers(const tracker_t *t)
     return 0;
 }
 
-static int64_t advance(int64_t *next, int64_t period, int64_t now)
+static int advance(int64_t *next, int64_t period, int64_t now)
 {
     if (*next == 0)
         *next = now;
@@ -485,28 +485,33 @@ static void pump_tracker(tracker_t *t, int64_t now)
         t->next_fast = t->next_slow = 0;
         return;
     }
-    int fast = (int)advance(&t->next_fast, (int64_t)(1e6 / t->frequency), now);
-    int slow = (int)advance(&t->next_slow, SLOW_PERIOD_US, now);
+    int fast = advance(&t->next_fast, (int64_t)(1e6 / t->frequency), now);
+    int slow = advance(&t->next_slow, SLOW_PERIOD_US, now);
+    int screen = (t->capabilities & HAS_GAZE_DATA) != 0;
+    int images = t->subscriber_count[EYE_IMAGE_GIF] + t->subscriber_count[EYE_IMAGE_RAW] > 0;
     gaze_data_t gaze;
     user_position_guide_t guide;
     hmd_gaze_data_t hmd_gaze;
-    if (fast) {
+    if (fast && screen)
         make_gaze(t, now, &gaze, &guide);
+    else if (fast)
         make_hmd_gaze(t, now, &hmd_gaze);
-    }
     pthread_mutex_unlock(&lock);
-    if (fast) {
+    if (fast && screen) {
         emit(t, GAZE, &gaze);
         emit(t, USER_POSITION_GUIDE, &guide);
+    } else if (fast) {
         emit(t, HMD_GAZE, &hmd_gaze);
     }
     if (slow) {
-        static uint8_t pixels[IMAGE_WIDTH * IMAGE_HEIGHT], gif[8192];
         time_sync_t sync;
         sync.request = now_us();
         sync.device = device_time(now_us());
         sync.response = now_us();
         emit(t, TIME_SYNC, &sync);
+    }
+    if (slow && images) {
+        static uint8_t pixels[IMAGE_WIDTH * IMAGE_HEIGHT], gif[8192];
         draw_eye(now, pixels);
         eye_image_raw_t raw = { device_time(now), now, 8, 0, IMAGE_WIDTH, IMAGE_HEIGHT, 0, 0, sizeof pixels, pixels };
         emit(t, EYE_IMAGE_RAW, &raw);
