@@ -97,7 +97,9 @@ namespace Tobii.Research
         /// <returns>The hash code.</returns>
         public override int GetHashCode()
         {
-            return Data.GetHashCode();
+            // Hashes the bytes, not the array reference, so objects that Equals finds equal get
+            // the same hash code.
+            return this.Data.Aggregate(17, (hash, b) => unchecked(hash * 31 + b));
         }
     }
 }

@@ -51,12 +51,12 @@ namespace Tobii.Research
       {
         lock (logReceivedLock)
         {
+          var before = LogReceivedInternal;
           LogReceivedInternal -= value;
 
-          // Unsubscribes natively only when the count returns to zero. The count drops on every
-          // remove, even for a handler never added, so an unmatched remove can unsubscribe while
-          // others remain or push the count below zero.
-          if (--numberOfLogDataSubscribers == 0)
+          // Unsubscribes natively only when the count returns to zero. The count drops only when
+          // the remove took a handler away, so a handler never added, or removed twice, leaves it.
+          if (LogReceivedInternal != before && --numberOfLogDataSubscribers == 0)
           {
             Interop.UnsubscribeFromLogs();
           }

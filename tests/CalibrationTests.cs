@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tobii.Research;
@@ -154,6 +155,7 @@ namespace EyeTrackerClient.Tests
                     tracker.ApplyCalibrationData(data);
                     changes.Next();
                     Assert.Equal(data, tracker.RetrieveCalibrationData());
+                    Assert.Contains(tracker.RetrieveCalibrationData(), new HashSet<CalibrationData> { data });
                     Assert.Throws<ArgumentException>(() => tracker.ApplyCalibrationData(new CalibrationData(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 })));
                 }
                 finally
