@@ -1,6 +1,0 @@
-using System.Diagnostics.CodeAnalysis;
-using Tobii.Research.TobiiProInterop;
-
-namespace Tobii.Research
-{
-}
