@@ -10,15 +10,15 @@ namespace Tobii.Research
         /// <summary>
         /// Internal, so these args are built only from interop error data inside this assembly.
         /// </summary>
-        internal EventErrorEventArgs(Research.TobiiProInterop.InteropStreamErrorData stream_error)
+        internal EventErrorEventArgs(Research.TobiiProInterop.InteropStreamErrorData streamErrorData)
         {
-            this.ErrorType = stream_error.ErrorType;
+            this.ErrorType = streamErrorData.ErrorType;
             // The interop field ErrorSource is exposed under the name Source.
-            this.Source = stream_error.ErrorSource;
-            this.Message = stream_error.Message;
+            this.Source = streamErrorData.ErrorSource;
+            this.Message = streamErrorData.Message;
             // This is a system time stamp, so it can be compared with other system time stamps but
             // not with device ones.
-            this.SystemTimeStamp = stream_error.SystemTimeStamp;
+            this.SystemTimeStamp = streamErrorData.SystemTimeStamp;
         }
 
         /// <summary>

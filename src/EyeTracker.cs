@@ -22,10 +22,7 @@ namespace Tobii.Research
         private event EventHandler<GazeDataEventArgs> GazeDataReceivedInternal;
         private event EventHandler<UserPositionGuideEventArgs> UserPositionGuideReceivedInternal;
         private event EventHandler<HMDGazeDataEventArgs> HMDGazeDataReceivedInternal;
-        /// <summary>
-        /// This field backs TimeSynchronizationReferenceReceived, even though the names differ.
-        /// </summary>
-        private event EventHandler<TimeSynchronizationReferenceEventArgs> TimeSynchronizedInternal;
+        private event EventHandler<TimeSynchronizationReferenceEventArgs> TimeSynchronizationReferenceReceivedInternal;
         private event EventHandler<ExternalSignalValueEventArgs> ExternalSignalReceivedInternal;
         private event EventHandler<EventErrorEventArgs> EventErrorOccurredInternal;
         private event EventHandler<EyeImageEventArgs> EyeImageReceivedInternal;
@@ -42,12 +39,6 @@ namespace Tobii.Research
         private event EventHandler<DeviceFaultsEventArgs> DeviceFaultsInternal;
         private event EventHandler<DeviceWarningsEventArgs> DeviceWarningsInternal;
         
-        /// <summary>
-        /// These are aliases for true and false, used only when setting the dispose flags.
-        /// </summary>
-        private const bool Yes = true;
-        private const bool No = false;
-
         private bool disposed = false;
         /// <summary>
         /// Reads and writes of this flag go through IsDisposing under disposeLock. The flag
@@ -215,14 +206,14 @@ namespace Tobii.Research
             add
             {
                 ThrowExceptionIfDisposed();
-                TimeSynchronizedInternal += value;
+                TimeSynchronizationReferenceReceivedInternal += value;
                 TobiiProInterop.InteropCallbacks.SubscribeTo(this, NativeEyeTracker, TobiiProInterop.InteropCallbacks.SubscriberType.TimeSynchronization);
             }
 
             remove
             {
                 ThrowExceptionIfDisposed();
-                TimeSynchronizedInternal -= value;
+                TimeSynchronizationReferenceReceivedInternal -= value;
                 TobiiProInterop.InteropCallbacks.UnsubscribeFrom(this, NativeEyeTracker, TobiiProInterop.InteropCallbacks.SubscriberType.TimeSynchronization);
             }
         }
@@ -745,7 +736,7 @@ namespace Tobii.Research
 
         internal void TimeSynchronizationCallback(TimeSynchronizationReferenceEventArgs data)
         {
-            EventHandler<TimeSynchronizationReferenceEventArgs> handler = TimeSynchronizedInternal;
+            EventHandler<TimeSynchronizationReferenceEventArgs> handler = TimeSynchronizationReferenceReceivedInternal;
 
             if (IsDisposing || disposed || handler == null)
                 return;
@@ -901,7 +892,7 @@ namespace Tobii.Research
         {
             try
             {
-                IsDisposing = Yes;
+                IsDisposing = true;
 
                 if (!disposed)
                 {
@@ -916,12 +907,12 @@ namespace Tobii.Research
 
                     TobiiProInterop.InteropCallbacks.RemoveEyeTracker(NativeEyeTracker, this);
 
-                    disposed = Yes;
+                    disposed = true;
                 }
             }
             finally
             {
-                IsDisposing = No;
+                IsDisposing = false;
             }
         }
 

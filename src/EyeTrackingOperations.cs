@@ -133,15 +133,14 @@ namespace Tobii.Research
 
     static EyeTrackerCollection CreateListOfEyeTrackerDevices(ICollection<InteropEyeTrackerData> eyeTrackerDiscoveryResults)
     {
-      var origList = new List<IEyeTracker>();
+      var eyeTrackers = new List<IEyeTracker>();
 
-      foreach (var etd in eyeTrackerDiscoveryResults)
+      foreach (var eyeTrackerData in eyeTrackerDiscoveryResults)
       {
-        var newDevice = new EyeTracker(etd);
-        origList.Add(newDevice);
+        eyeTrackers.Add(new EyeTracker(eyeTrackerData));
       }
 
-      return new EyeTrackerCollection(origList);
+      return new EyeTrackerCollection(eyeTrackers);
     }
 
     /// <summary>

@@ -32,12 +32,12 @@ namespace Tobii.Research
         /// <summary>
         /// VersionComparison is passed in as given. It is not derived from the two parsed versions.
         /// </summary>
-        internal FirmwarePackageCompatibility(bool matchModel, string firmvareVersionOnDevice, string firmwareVersionInPackage, VersionComparison versionComparison)
+        internal FirmwarePackageCompatibility(bool matchModel, string firmwareVersionOnDevice, string firmwareVersionInPackage, VersionComparison versionComparison)
         {
             MatchModel = matchModel;
             // Both version strings are trimmed before parsing, because Version accepts only
             // dot-separated numbers.
-            FirmwareVersionOnDevice = new Version(FormatVersionString(firmvareVersionOnDevice));
+            FirmwareVersionOnDevice = new Version(FormatVersionString(firmwareVersionOnDevice));
             FirmwareVersionInPackage = new Version(FormatVersionString(firmwareVersionInPackage));
             this.VersionComparison = versionComparison;
         }

@@ -223,8 +223,8 @@ namespace Tobii.Research.TobiiProInterop
 
         public CalibrationStatus CollectMonocularCalibrationData(IntPtr nativeEyeTracker, float x, float y, SelectedEye eyeToCalibrate)
         {
-            SelectedEye collectedEyeCount;
-            var status = InteropNativeMethods.CollectMonocularCalibrationData(nativeEyeTracker, x, y, eyeToCalibrate, out collectedEyeCount);
+            SelectedEye collectedEyes;
+            var status = InteropNativeMethods.CollectMonocularCalibrationData(nativeEyeTracker, x, y, eyeToCalibrate, out collectedEyes);
             if (status == InteropStatus.SeOperationFailed)
             {
                 return CalibrationStatus.Failure;
@@ -232,7 +232,7 @@ namespace Tobii.Research.TobiiProInterop
             ExceptionFactory.IfErrorCreateAndThrowException(status);
             // The native call reports which eyes actually yielded data, which may differ from the
             // eye that was requested. Any value other than left, right or both maps to Failure.
-            switch (collectedEyeCount)
+            switch (collectedEyes)
             {
                 case SelectedEye.LeftEye:
                     return CalibrationStatus.SuccessLeftEye;
@@ -285,8 +285,8 @@ namespace Tobii.Research.TobiiProInterop
 
         public CalibrationStatus ComputeAndApplyMonocularCalibration(IntPtr nativeEyeTracker)
         {
-            SelectedEye computedEyeCount;
-            var status = InteropNativeMethods.ComputeAndApplyMonocularCalibration(nativeEyeTracker, out computedEyeCount);
+            SelectedEye calibratedEyes;
+            var status = InteropNativeMethods.ComputeAndApplyMonocularCalibration(nativeEyeTracker, out calibratedEyes);
             if (status == InteropStatus.SeOperationFailed)
             {
                 return CalibrationStatus.Failure;
@@ -294,7 +294,7 @@ namespace Tobii.Research.TobiiProInterop
             ExceptionFactory.IfErrorCreateAndThrowException(status);
             // As with collection, the result names the eyes the computed calibration covers, and
             // any unexpected value counts as Failure.
-            switch (computedEyeCount)
+            switch (calibratedEyes)
             {
                 case SelectedEye.LeftEye:
                     return CalibrationStatus.SuccessLeftEye;
@@ -920,9 +920,9 @@ namespace Tobii.Research.TobiiProInterop
 
         private static String GetPropertyValue(IntPtr eyeTracker, InteropProperty property)
         {
-            byte[] b = new byte[256];
-            ExceptionFactory.IfErrorCreateAndThrowException(InteropNativeMethods.GetProperty(eyeTracker, property, b));
-            return Encoding.ASCII.GetString(b).TrimEnd('\0');
+            byte[] propertyValue = new byte[256];
+            ExceptionFactory.IfErrorCreateAndThrowException(InteropNativeMethods.GetProperty(eyeTracker, property, propertyValue));
+            return Encoding.ASCII.GetString(propertyValue).TrimEnd('\0');
         }
 
         private static Capabilities GetCapabilities(IntPtr eyeTracker)

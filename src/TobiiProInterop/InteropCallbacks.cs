@@ -298,8 +298,8 @@ namespace Tobii.Research.TobiiProInterop
                 }
                 catch (Exception e)
                 {
-                    var missingCallbackMessage = String.Format(System.Globalization.CultureInfo.InvariantCulture, "Exception thrown in {0} callback. Type: {1} Message: {2}", callbackName, e.GetType().Name, e.Message);
-                    InteropNativeMethods.ReportEventError(nativeEyeTracker, missingCallbackMessage);
+                    var errorMessage = String.Format(System.Globalization.CultureInfo.InvariantCulture, "Exception thrown in {0} callback. Type: {1} Message: {2}", callbackName, e.GetType().Name, e.Message);
+                    InteropNativeMethods.ReportEventError(nativeEyeTracker, errorMessage);
                 }
             }
         }
@@ -464,9 +464,9 @@ namespace Tobii.Research.TobiiProInterop
         }
 
         static TobiiProEventErrorCallback eventErrorCallback = new TobiiProEventErrorCallback(EventErrorCallback);
-        static void EventErrorCallback(IntPtr stream_error, IntPtr nativeEyeTracker)
+        static void EventErrorCallback(IntPtr streamErrorDataRaw, IntPtr nativeEyeTracker)
         {
-            CallCallbacks<EventErrorEventArgs, InteropStreamErrorData>(SubscriberType.EventError, stream_error, nativeEyeTracker,
+            CallCallbacks<EventErrorEventArgs, InteropStreamErrorData>(SubscriberType.EventError, streamErrorDataRaw, nativeEyeTracker,
                 (InteropStreamErrorData interopData) =>
                 {
                     return new EventErrorEventArgs(interopData);

@@ -266,7 +266,7 @@ namespace Tobii.Research.TobiiProInterop
     internal delegate void TobiiProGazeDataCallback([In] IntPtr coreGazeDataRaw, IntPtr userData);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    internal delegate void TobiiProEventErrorCallback([In] IntPtr stream_error, IntPtr userData);
+    internal delegate void TobiiProEventErrorCallback([In] IntPtr streamErrorDataRaw, IntPtr userData);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate void TobiiProExternalSignalReceivedCallback([In] IntPtr externalSignalDataRaw, IntPtr userData);
