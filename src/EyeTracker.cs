@@ -591,8 +591,7 @@ namespace Tobii.Research
             // array. If the stream ends early or is not at position 0, the unread tail stays zero.
             while (offset < byteArray.Length && (read = firmware.Read(byteArray, offset, byteArray.Length - offset)) > 0)
                 offset += read;
-            var stream = new MemoryStream(byteArray);
-            ((IEyeTrackerMaintenance)this).UpdateFirmware(stream.ToArray());
+            ((IEyeTrackerMaintenance)this).UpdateFirmware(byteArray);
         }
 
         /// <summary>

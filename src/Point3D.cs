@@ -102,7 +102,7 @@ namespace Tobii.Research
         {
             // Goes through operator ==, which casts to object before testing null, so this null
             // check does not recurse back into Equals.
-            if (other == (Point3D)null)
+            if (other == null)
             {
                 return false;
             }

@@ -696,9 +696,7 @@ namespace Tobii.Research
                 return false;
             }
 
-            // The casts select the == defined for Point3D operands, so the normalized positions
-            // are compared as Point3D values.
-            return (Point3D)UserPosition == (Point3D)other.UserPosition && Validity == other.Validity;
+            return UserPosition == other.UserPosition && Validity == other.Validity;
         }
 
         public override bool Equals(object obj)
@@ -759,9 +757,7 @@ namespace Tobii.Research
                 return false;
             }
 
-            // The casts make the track-box positions compare through the Point3D ==, the same way
-            // the user-coordinate positions do.
-            return PositionInUserCoordinates == other.PositionInUserCoordinates && (Point3D)PositionInTrackBoxCoordinates == (Point3D)other.PositionInTrackBoxCoordinates && Validity == other.Validity;
+            return PositionInUserCoordinates == other.PositionInUserCoordinates && PositionInTrackBoxCoordinates == other.PositionInTrackBoxCoordinates && Validity == other.Validity;
         }
 
         public override bool Equals(object obj)

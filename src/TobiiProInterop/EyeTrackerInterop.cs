@@ -152,10 +152,7 @@ namespace Tobii.Research.TobiiProInterop
             do
             {
                 result = new byte[count, 64];
-                // The allocated size is passed separately because the native call overwrites count
-                // with the number actually needed or written.
-                int bufferCount = count;
-                status = InteropNativeMethods.GetAllEyeTrackingModes(nativeEyeTracker, result, bufferCount, ref count);
+                status = InteropNativeMethods.GetAllEyeTrackingModes(nativeEyeTracker, result, count, ref count);
                 iterationCount++;
             } while (status == InteropStatus.BufferTooSmall && iterationCount < 2);
             ExceptionFactory.IfErrorCreateAndThrowException(status);
@@ -889,7 +886,7 @@ namespace Tobii.Research.TobiiProInterop
             ExceptionFactory.IfErrorCreateAndThrowException(InteropNativeMethods.FindAllEyeTrackers(null, numberOfEyeTrackersIn, ref numberOfEyeTrackersIn));
             // The first call passes a null array, so the native side only reports the count. The
             // trackers can change before the second call.
-            return (UInt32)(int)numberOfEyeTrackersIn;
+            return (UInt32)numberOfEyeTrackersIn;
         }
 
         private static IntPtr[] FindEyeTrackers(UInt32 numberOfEyeTrackers)
@@ -899,7 +896,7 @@ namespace Tobii.Research.TobiiProInterop
             {
                 return eyeTrackers;
             }
-            IntPtr numberOfEyeTrackersIn = (IntPtr)(long)numberOfEyeTrackers;
+            IntPtr numberOfEyeTrackersIn = (IntPtr)numberOfEyeTrackers;
             ExceptionFactory.IfErrorCreateAndThrowException(InteropNativeMethods.FindAllEyeTrackers(eyeTrackers, numberOfEyeTrackersIn, ref numberOfEyeTrackersIn));
             return eyeTrackers;
         }
