@@ -8,7 +8,7 @@ using Tobii.Research;
 using Tobii.Research.Properties;
 using Tobii.Research.TobiiProInterop;
 
-[assembly: AssemblyVersion("1.6.1.987")]
+[assembly: AssemblyVersion(Tobii.Internal.BuildInfo.VersionInfo.BuildName)]
 
 namespace Tobii.Research
 {

@@ -214,9 +214,6 @@ namespace Tobii.Research.TobiiProInterop
             ExceptionFactory.IfErrorCreateAndThrowException(status);
             return CalibrationStatus.Success;
         }
-        
-
-
 
         public CalibrationStatus CollectMonocularCalibrationData(IntPtr nativeEyeTracker, float x, float y, SelectedEye eyeToCalibrate)
         {
@@ -241,10 +238,6 @@ namespace Tobii.Research.TobiiProInterop
                     return CalibrationStatus.Failure;
             }
         }
-
-
-
-
 
         public CalibrationStatus HMDCollectCalibrationData(IntPtr nativeEyeTracker, float x, float y, float z)
         {
@@ -303,10 +296,6 @@ namespace Tobii.Research.TobiiProInterop
                     return CalibrationStatus.Failure;
             }
         }
-        
-
-
-
 
         public IList<CalibrationPoint> GetCalibrationResult(IntPtr nativeEyeTracker)
         {

@@ -74,7 +74,7 @@ namespace Tobii.Research.TobiiProInterop
 
     #endregion Status structs
 
-    #region Firmware structs
+    #region TrackBox structs
 
     /// <summary>
     /// Each corner is a fixed three-float inline array, so the struct is 8 x 3 x 4 = 96 bytes.
@@ -108,7 +108,7 @@ namespace Tobii.Research.TobiiProInterop
         #endregion Interop fields
     }
 
-    #endregion Firmware structs
+    #endregion TrackBox structs
 
     #region StreamError structs
 
